@@ -34,8 +34,8 @@ namespace Tests
             ConnectionString = "Server=127.0.0.1," + port + ";User ID=test;Password=test;Database=stock";
 
             HelperDatabase.ExecuteNonQuery("DROP TABLE IF EXISTS test_items CASCADE; CREATE TABLE test_items (item varchar(20), qty int, price float8, active bool)", ConnectionString);
-            HelperDatabase.ExecuteNonQuery("CREATE FUNCTION test_items_from(minqty int) RETURNS SETOF test_items AS $$ SELECT * FROM test_items WHERE qty >= minqty ORDER BY qty $$ LANGUAGE sql", ConnectionString);
-            HelperDatabase.ExecuteNonQuery("CREATE FUNCTION test_items_count(minqty int) RETURNS int AS $$ SELECT count(*)::int FROM test_items WHERE qty >= minqty $$ LANGUAGE sql", ConnectionString);
+            HelperDatabase.ExecuteNonQuery("CREATE OR REPLACE FUNCTION test_items_from(minqty int) RETURNS SETOF test_items AS $$ SELECT * FROM test_items WHERE qty >= minqty ORDER BY qty $$ LANGUAGE sql", ConnectionString);
+            HelperDatabase.ExecuteNonQuery("CREATE OR REPLACE FUNCTION test_items_count(minqty int) RETURNS int AS $$ SELECT count(*)::int FROM test_items WHERE qty >= minqty $$ LANGUAGE sql", ConnectionString);
             foreach (var row in new (string, int, object, bool)[] { ("bolt", 3, 0.5, true), ("nut", 12, DBNull.Value, false), ("washer", 40, 0.25, true), ("gear", 0, 9.0, true) })
             {
                 HelperDatabase.ExecuteNonQuery("INSERT INTO test_items VALUES (@item, @qty, @price, @active)", Parameters(("@item", row.Item1), ("@qty", row.Item2), ("@price", row.Item3), ("@active", row.Item4)), ConnectionString);
