@@ -12,7 +12,7 @@ namespace Tests
     public class VirtualComInitTests
     {
         /// <summary>Runs a program and returns its exit code and standard output.</summary>
-        internal static (int, string) Run(string fileName, string arguments)
+        private static (int, string) Run(string fileName, string arguments)
         {
             var info = new ProcessStartInfo(fileName, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process process = Process.Start(info))

@@ -193,7 +193,7 @@ namespace SqlServerStandIn
                 reply.Write(status);
                 WriteDone(reply, TokenDoneProc, 0, 0);
             }
-            catch (Exception exception) when (exception is NpgsqlException || exception is NotSupportedException || exception is InvalidOperationException)
+            catch (Exception exception)
             {
                 reply.BaseStream.SetLength(0);
                 WriteError(reply, exception.Message);
@@ -317,10 +317,16 @@ namespace SqlServerStandIn
         {
             if (fixedType)
             {
-                byte[] bytes = value is DBNull ? new byte[0] : value is bool ? BitConverter.GetBytes((bool)value)
-                    : value is float ? BitConverter.GetBytes((float)value) : value is double ? BitConverter.GetBytes((double)value)
-                    : value is short ? BitConverter.GetBytes((short)value) : value is int ? BitConverter.GetBytes((int)value)
-                    : BitConverter.GetBytes((long)value);
+                byte[] bytes = value switch
+                {
+                    bool flag => BitConverter.GetBytes(flag),
+                    short number => BitConverter.GetBytes(number),
+                    int number => BitConverter.GetBytes(number),
+                    long number => BitConverter.GetBytes(number),
+                    float number => BitConverter.GetBytes(number),
+                    double number => BitConverter.GetBytes(number),
+                    _ => new byte[0],
+                };
                 reply.Write((byte)bytes.Length);
                 reply.Write(bytes);
             }
@@ -378,10 +384,15 @@ namespace SqlServerStandIn
             }
             if (type == 0x6D)
             {
-                return size == 4 ? BitConverter.ToSingle(message, start) : BitConverter.ToDouble(message, start);
+                return size == 4 ? (object)BitConverter.ToSingle(message, start) : BitConverter.ToDouble(message, start);
             }
-            return size == 1 ? (short)message[start] : size == 2 ? BitConverter.ToInt16(message, start)
-                : size == 4 ? BitConverter.ToInt32(message, start) : (object)BitConverter.ToInt64(message, start);
+            switch (size)
+            {
+                case 1: return (short)message[start];
+                case 2: return BitConverter.ToInt16(message, start);
+                case 4: return BitConverter.ToInt32(message, start);
+                default: return BitConverter.ToInt64(message, start);
+            }
         }
 
         private static string ReadUnicode(byte[] message, int offset, int characters)
