@@ -281,6 +281,7 @@ namespace SqlServerStandIn
                     }
                     resultSets = true;
                     Type[] types = Enumerable.Range(0, reader.FieldCount).Select(reader.GetFieldType).ToArray();
+                    bool[] fixedTypes = types.Select(FixedTypes.ContainsKey).ToArray();
                     reply.Write((byte)0x81);
                     reply.Write((ushort)types.Length);
                     for (int i = 0; i < types.Length; i++)
@@ -288,7 +289,7 @@ namespace SqlServerStandIn
                         // User type, then the flags: nullable.
                         reply.Write(0);
                         reply.Write((ushort)1);
-                        reply.Write(FixedTypes.ContainsKey(types[i]) ? FixedTypes[types[i]] : new byte[] { 0xE7, 0xFF, 0xFF }.Concat(Collation).ToArray());
+                        reply.Write(fixedTypes[i] ? FixedTypes[types[i]] : new byte[] { 0xE7, 0xFF, 0xFF }.Concat(Collation).ToArray());
                         WriteBVarChar(reply, reader.GetName(i));
                     }
 
@@ -298,7 +299,7 @@ namespace SqlServerStandIn
                         reply.Write((byte)0xD1);
                         for (int i = 0; i < types.Length; i++)
                         {
-                            WriteValue(reply, reader.GetValue(i), FixedTypes.ContainsKey(types[i]));
+                            WriteValue(reply, reader.GetValue(i), fixedTypes[i]);
                         }
                     }
                     WriteDone(reply, TokenDoneInProc, DoneMore | DoneCount, rows);
