@@ -26,7 +26,6 @@ namespace Helpers.Log
         {
             if (!configured)
             {
-                var exeConfig = AppDomain.CurrentDomain.BaseDirectory;
                 string log4NetConfigFilename;
 
                 //Find a web.config first, or exe.config

@@ -265,9 +265,6 @@ namespace Helpers.Log
             ILog origLogger = Logger;
             //Reset local logger to the new one passed
             Logger = logger;
-            // This value is never read. It only makes the parameter formatting run one extra time.
-            string paramsString = EnumarableToString.ToLog(ParametersCollection);
-
             string message = MESSAGE_TRANS_START;
             message += startMessage;
             message += GetSpaceIfNotEmpty(message) + MethodName;
