@@ -151,7 +151,7 @@ namespace Helpers.Database
 
             // This unnamed ReturnValue parameter is added after the caller's parameters. It
             // captures the procedure's RETURN value, not the count reported by ExecuteNonQuery.
-            SqlParameter RowsAffected = new SqlParameter(); ;
+            SqlParameter RowsAffected = new SqlParameter();
             RowsAffected.Direction = ParameterDirection.ReturnValue;
             dbCommand.Parameters.Add(RowsAffected);
 

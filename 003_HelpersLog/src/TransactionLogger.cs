@@ -78,13 +78,11 @@ namespace Helpers.Log
         public TransactionLogger()
             : this(null, MESSAGE_TRANS_START)
         {
-            ;
         }
 
         public TransactionLogger(ILog logger)
             : this(logger, MESSAGE_TRANS_START)
         {
-            ;
         }
 
         public TransactionLogger(ILog logger, String methodName)
