@@ -151,9 +151,9 @@ namespace Helpers.Database
 
             // This unnamed ReturnValue parameter is added after the caller's parameters. It
             // captures the procedure's RETURN value, not the count reported by ExecuteNonQuery.
-            SqlParameter RowsAffected = new SqlParameter();
-            RowsAffected.Direction = ParameterDirection.ReturnValue;
-            dbCommand.Parameters.Add(RowsAffected);
+            SqlParameter returnValue = new SqlParameter();
+            returnValue.Direction = ParameterDirection.ReturnValue;
+            dbCommand.Parameters.Add(returnValue);
 
             dbCommand.ExecuteNonQuery();
 
@@ -161,7 +161,7 @@ namespace Helpers.Database
 
             // The value is read after execution. If no value was set it becomes 0; otherwise it is
             // converted to int, so a procedure doing RETURN 5 yields 5.
-            return (RowsAffected.Value == null) ? 0 : Convert.ToInt32(RowsAffected.Value);
+            return (returnValue.Value == null) ? 0 : Convert.ToInt32(returnValue.Value);
         }
     }
 }
