@@ -37,7 +37,7 @@ namespace Tests
                 + "<root><level value=\"DEBUG\" /><appender-ref ref=\"" + appenderName + "\" /></root></log4net></configuration>");
             typeof(Logger).GetField("configured", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             beforeGetLogger();
-            Logger.GetLogger("job5");
+            Logger.GetLogger("Orders");
             return LogManager.GetRepository().GetAppenders().Select(a => a.Name).ToArray();
         }
 
@@ -50,7 +50,7 @@ namespace Tests
                 Assert.Contains("FromExe", ConfigureFrom(AppDomain.CurrentDomain.FriendlyName + ".config", "FromExe", () => { }));
                 Assert.DoesNotContain("Confirmed", ConfigureFrom("web.config", "Confirmed", Logger.ConfirmConfiguration));
                 Assert.Contains("FromWeb", ConfigureFrom("web.config", "FromWeb", () => { }));
-                Assert.Equal("job5", Logger.GetLogger("job5").Logger.Name);
+                Assert.Equal("Orders", Logger.GetLogger("Orders").Logger.Name);
             }
             finally
             {
