@@ -56,7 +56,7 @@ namespace Helpers.Log
         /// be paired in LIFO order. A LogEnd without a matching LogBegin throws
         /// InvalidOperationException from the empty stack.
         /// </summary>
-        private readonly Stack<string> BeginEndMessagesList = new Stack<string>();
+        private readonly Stack<string> BeginEndMessagesStack = new Stack<string>();
 
         public string LogBeginMessage = DEFAULT_LOG_BEGIN_MESSAGE;
         public string LogEndMessage = DEFAULT_LOG_END_MESSAGE;
@@ -375,7 +375,7 @@ namespace Helpers.Log
             Logger = logger;
             // The push happens before anything else, so the stack stays balanced even if
             // formatting below throws. A null logMessage is pushed here and then throws at Trim.
-            BeginEndMessagesList.Push(logMessage);
+            BeginEndMessagesStack.Push(logMessage);
 
             string message = MESSAGE_TRANS_START;
             message += startMessage;
@@ -479,7 +479,7 @@ namespace Helpers.Log
             //Reset local logger to the new one passed
             Logger = logger;
             //Pop the corresponding beginMessage out of the stack to be used in the end message
-            string beginMessage = BeginEndMessagesList.Pop();
+            string beginMessage = BeginEndMessagesStack.Pop();
 
             string message = MESSAGE_TRANS_START;
             message += startMessage;
@@ -560,7 +560,7 @@ namespace Helpers.Log
             //Reset local logger to the new one passed
             Logger = logger;
             //Pop the corresponding beginMessage out of the stack to be used in the end message
-            string beginMessage = BeginEndMessagesList.Pop();
+            string beginMessage = BeginEndMessagesStack.Pop();
 
             string message = MESSAGE_TRANS_START;
             message += LogEndMessage + " " + MethodName;
@@ -642,7 +642,7 @@ namespace Helpers.Log
             //Reset local logger to the new one passed
             Logger = logger;
             //Pop the corresponding beginMessage out of the stack to be used in the end message
-            string beginMessage = BeginEndMessagesList.Pop();
+            string beginMessage = BeginEndMessagesStack.Pop();
 
             string message = MESSAGE_TRANS_START;
             message += LogEndMessage + " " + MethodName;
