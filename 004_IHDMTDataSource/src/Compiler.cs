@@ -10,14 +10,14 @@ namespace IHDMTDataSource
         {
             var result = new CodeParseResult();
 
-            // Any ReadTagDigital or ReadTagReal call whose parentheses contain no double quote is
+            // Any ReadTagDigital or ReadTagReal call whose argument is not one string literal is
             // rejected, so a variable or expression as the tag name fails here.
-            if (Regex.IsMatch(code, @".*\.ReadTag(Digital|Real)\([^""]+\).*", RegexOptions.Multiline))
+            if (Regex.IsMatch(code, @".*\.ReadTag(Digital|Real)\((?!""[^""]*""\)).*", RegexOptions.Multiline))
             {
                 result.Success = false;
                 result.Message = CodeParseResultMessages.ReadTagMustUseStringsOnly;
             }
-            else if (Regex.IsMatch(code, @".*\.WriteTag(Digital|Real)With(Context|Current)Timestamp\([^""]+,\s*.+\).*", RegexOptions.Multiline))
+            else if (Regex.IsMatch(code, @".*\.WriteTag(Digital|Real)With(Context|Current)Timestamp\((?!""[^""]*"",).+,\s*.+\).*", RegexOptions.Multiline))
             {
                 result.Success = false;
                 result.Message = CodeParseResultMessages.WriteTagMustUseStringsOnly;
@@ -25,7 +25,7 @@ namespace IHDMTDataSource
             else
             {
                 // Parse Read tags names
-                var results = Regex.Matches(code, @".*\.ReadTag(Digital|Real)\(""([0-9a-zA-Z-_.\\\/\s#$@]+)""\).*", RegexOptions.Multiline);
+                var results = Regex.Matches(code, @"\.ReadTag(Digital|Real)\(""([0-9a-zA-Z-_.\\\/\s#$@]+)""\)", RegexOptions.Multiline);
                 foreach (Match m in results)
                 {
                     var variableName = m.Groups[2].Value;
@@ -35,7 +35,7 @@ namespace IHDMTDataSource
                 }
 
                 // Parse Write tags names
-                results = Regex.Matches(code, @".*\.WriteTag(Digital|Real)With(Context|Current)Timestamp\(""([0-9a-zA-Z-_.\\\/\s#$@]+)"",\s*.+\).*", RegexOptions.Multiline);
+                results = Regex.Matches(code, @"\.WriteTag(Digital|Real)With(Context|Current)Timestamp\(""([0-9a-zA-Z-_.\\\/\s#$@]+)"",\s*.+?\)", RegexOptions.Multiline);
                 foreach (Match m in results)
                 {
                     var type = m.Groups[1].Value;
