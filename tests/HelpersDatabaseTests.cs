@@ -90,6 +90,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedCallOnItsOwnConnectionGivesTheConnectionBack()
+        {
+            string onePooled = connectionString + ";Max Pool Size=1;Connect Timeout=3";
+            Assert.Throws<SqlException>(() => HelperDatabase.ExecuteProcedure("test_missing", onePooled));
+            Assert.Throws<SqlException>(() => HelperDatabase.ExecuteNonQuery("SELECT * FROM test_missing", onePooled));
+            Assert.Equal(0, HelperDatabase.ExecuteNonQuery("SELECT 1", onePooled));
+        }
+
+        [Fact]
         public void ExecuteNonProcedureGivesTheFunctionsInteger()
         {
             Assert.Equal(2, HelperDatabase.ExecuteNonProcedure("test_items_count", StandIn.Parameters(("@minqty", 10)), connectionString));

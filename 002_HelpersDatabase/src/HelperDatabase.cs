@@ -20,10 +20,17 @@ namespace Helpers.Database
         public static DataSet ExecuteProcedure(string procedure, List<SqlParameter> parameters, string connectionString)
         {
             SqlConnection dbConnection = new SqlConnection(connectionString);
-            DataSet dataSource = HelperDatabase.ExecuteProcedure(procedure, parameters, dbConnection);
-
-            // Dispose closes the connection that was created and opened for this single call.
-            dbConnection.Dispose();
+            DataSet dataSource;
+            try
+            {
+                dataSource = HelperDatabase.ExecuteProcedure(procedure, parameters, dbConnection);
+            }
+            finally
+            {
+                // Dispose closes the connection that was created and opened for this single call,
+                // also when the call throws.
+                dbConnection.Dispose();
+            }
 
             return dataSource;
         }
@@ -108,10 +115,17 @@ namespace Helpers.Database
         {
             SqlConnection dbConnection = new SqlConnection(connectionString);
 
-            int execution = HelperDatabase.ExecuteNonQuery(query, parameters, dbConnection, cmdType);
-
-            // Dispose closes the connection that was created for this single call.
-            dbConnection.Dispose();
+            int execution;
+            try
+            {
+                execution = HelperDatabase.ExecuteNonQuery(query, parameters, dbConnection, cmdType);
+            }
+            finally
+            {
+                // Dispose closes the connection that was created for this single call, also when
+                // the call throws.
+                dbConnection.Dispose();
+            }
 
             return execution;
         }
