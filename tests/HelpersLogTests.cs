@@ -86,7 +86,7 @@ namespace Tests
             transaction.LogBegin("inner");
             transaction.LogEnd();
             transaction.LogEnd();
-            Assert.Equal(new[] { "Begin Save 7 outer (qty=3) ", "Begin Save 7 inner (qty=3) ", "End inner 7 ", "End outer 7 " }, Lines(Level.Debug));
+            Assert.Equal(new[] { "Begin Save 7 outer (qty=3) ", "Begin Save 7 inner (qty=3) ", "End Save inner 7 ", "End Save outer 7 " }, Lines(Level.Debug));
             Assert.Throws<InvalidOperationException>(() => transaction.LogEnd());
         }
 
@@ -111,7 +111,7 @@ namespace Tests
                 transaction.LogBegin("op");
                 transaction.LogEnd(response);
             }
-            Assert.Equal(new[] { "End Save 7  ] op", "End Save 7   [Response: 'Not found'].] op", "End Save 7   [Response: 'Not found', Exception: 'boom'].] op" },
+            Assert.Equal(new[] { "End Save 7   op", "End Save 7   [Response: 'Not found']. op", "End Save 7   [Response: 'Not found', Exception: 'boom']. op" },
                 Lines(Level.Debug).Where(line => line.StartsWith("End")));
         }
     }

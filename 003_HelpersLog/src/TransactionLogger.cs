@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using log4net;
 using Helpers.Common;
 
@@ -62,11 +63,10 @@ namespace Helpers.Log
         public string LogEndMessage = DEFAULT_LOG_END_MESSAGE;
         public Boolean LogID = true;
         /// <summary>
-        /// Set from a shared static counter when the instance is created. The increment is not
-        /// atomic, so instances made at the same moment on different threads can end up with the
-        /// same ID.
+        /// Set from a shared static counter when the instance is created. The increment is atomic,
+        /// so instances made at the same moment on different threads get different IDs.
         /// </summary>
-        public int ID = ++count;
+        public int ID = Interlocked.Increment(ref count);
         public string MethodName = MESSAGE_TRANS_START;
         public Dictionary<string, object> ParametersCollection = new Dictionary<string, object>();
         public string UserName = MESSAGE_TRANS_START;
@@ -470,8 +470,8 @@ namespace Helpers.Log
         }
 
         /// <summary>
-        /// End line for a normal exit. It uses LogEndMessage and the popped begin text in place of
-        /// the method name, so the method name only appears if the begin message contained it.
+        /// End line for a normal exit: LogEndMessage, the method name and the popped begin text, so
+        /// it can be matched to its begin line.
         /// </summary>
         public virtual void LogEnd(ILog logger, bool logParameters, string startMessage, string endMessage)
         {
@@ -483,7 +483,7 @@ namespace Helpers.Log
 
             string message = MESSAGE_TRANS_START;
             message += startMessage;
-            message += GetSpaceIfNotEmpty(message) + LogEndMessage;
+            message += GetSpaceIfNotEmpty(message) + LogEndMessage + " " + MethodName;
             // A null begin message pushed earlier makes this Trim throw.
             if (beginMessage.Trim().Length != 0)
             {
@@ -633,7 +633,7 @@ namespace Helpers.Log
         }
 
         /// <summary>
-        /// Ends an operation that returned a Response. A successful response adds only "]", while a
+        /// Ends an operation that returned a Response. A successful response adds nothing, while a
         /// failed one adds its message and, if present, the inner exception message.
         /// </summary>
         public virtual void LogEnd<RType>(ILog logger, bool logParameters, Response<RType> response, string logMessage)
@@ -651,14 +651,12 @@ namespace Helpers.Log
                 message += GetSpaceIfNotEmpty(message) + ID.ToString();
             }
             message += GetSpaceIfNotEmpty(message) + logMessage;
-            // The closing "]" is appended in both cases. On failure the text therefore ends in
-            // "].]", for example " [Response: 'Not found'].]".
             message += GetSpaceIfNotEmpty(message) +
                        (response.Success ? MESSAGE_TRANS_END :
                            (response.Exception != null ? string.Format(" [Response: '{0}', Exception: '{1}'].", response.Message, response.Exception.Message) :
                                string.Format(" [Response: '{0}'].", response.Message)
                            )
-                       ) + "]";
+                       );
             // The begin text comes after the outcome here, while the plain LogEnd puts it before
             // the ID.
             if (beginMessage.Trim().Length != 0)
